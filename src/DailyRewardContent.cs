@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using DriftwoodIsland.Data;
+using DriftwoodIsland.Logic;
+
+[Serializable]
+public class DailyRewardItem{
+    public int Chance;
+    public int Amount;
+}
+
+[Serializable]
+public class DailyRewardSet{
+    public DailyRewardItem Resource = new DailyRewardItem();
+    public DailyRewardItem Gem = new DailyRewardItem();
+    public DailyRewardItem Essence = new DailyRewardItem();
+
+    /// <summary>
+    /// Range(0, weights) returns 0..weights-1, and the first test's ≤ gives the boundary value to
+    /// Resource. With chances 50/30/20: 0..50 is resource, 51..80 gem and 81..99 essence. Essence
+    /// falls back to a resource when UseEssence is off. A zero sum always rolls 0, which means
+    /// resource.
+    /// </summary>
+    public ItemModifier Random(){
+        var weights = Resource.Chance + Gem.Chance + Essence.Chance;
+        var rollout = UnityEngine.Random.Range(0, weights);
+        if(rollout <= Resource.Chance){
+            return GetResource(Resource);
+        }else if(Resource.Chance <= rollout && rollout <= Resource.Chance + Gem.Chance){
+            return GetResource(Gem, "resource_gem");
+        }else if (Collection.World.UseEssence)
+        {
+            return GetResource(Essence, "resource_essence");
+        }else{
+            return GetResource(Resource);
+        }
+    }
+
+    private ItemModifier GetResource(DailyRewardItem item, string id = null){
+        var gainer = new ItemModifier();
+        Resource res = null;
+        if(id == null)
+        {
+            res = BuffHelper.GetRandomResource();
+            gainer.Item = res;
+            // Amount is a percent of the resource's max, scaled by the shop weight. Max 200,
+            // Amount 10 and weight 1.5 give 30.
+            gainer.Current = gainer.Item.Amount.Max * item.Amount / 100.0f * ShopManager.instance.GetResourceWeight(res);
+        }else{
+            res = Collection.GetObject<Resource>(id);
+            gainer.Item = res;
+            gainer.Current = item.Amount;
+        }
+        return gainer;
+    }
+}
+
+[Serializable]
+public class DailyRewardContent{
+    /// <summary>
+    /// One digit per day. Each digit is a DailyRewardType value and an index into Rewards, and a
+    /// non-digit reads as 0.
+    /// </summary>
+    public string Order = "0000000000";
+    public List<DailyRewardSet> Rewards = new List<DailyRewardSet>();
+
+    private int _count = -1;
+    
+    public int Count{
+        get{
+            // Cached on the first read and never recomputed.
+            if(_count < 0){
+                _count = Order.Count();
+            }
+            return _count;
+        }
+    }
+
+    public DailyRewardType GetReward(int rewardIndex){
+        // Days past the end of Order repeat the last entry.
+        rewardIndex = Mathf.Min(rewardIndex, Count - 1);
+        int value = 0;
+        if(!int.TryParse(Order[rewardIndex].ToString(), out value)){
+            value = 0;
+        }
+        return (DailyRewardType)value;
+    }
+
+    public ItemModifier GainReward(DailyRewardType type)
+    {
+        var reward = Rewards[(int)type];
+        return reward.Random();
+    }
+}
+
+[Serializable]
+public class DailyRewardInfo{
+    public int Count = 0;
+    public List<int> Collected = new List<int>();
+}
