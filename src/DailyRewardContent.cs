@@ -18,17 +18,16 @@ public class DailyRewardSet{
     public DailyRewardItem Essence = new DailyRewardItem();
 
     /// <summary>
-    /// Range(0, weights) returns 0..weights-1, and the first test's ≤ gives the boundary value to
-    /// Resource. With chances 50/30/20: 0..50 is resource, 51..80 gem and 81..99 essence. Essence
-    /// falls back to a resource when UseEssence is off. A zero sum always rolls 0, which means
-    /// resource.
+    /// Range(0, weights) returns 0..weights-1. With chances 50/30/20: 0..49 is resource, 50..79 gem
+    /// and 80..99 essence. Essence falls back to a resource when UseEssence is off. A zero sum
+    /// always rolls 0, which falls through to essence.
     /// </summary>
     public ItemModifier Random(){
         var weights = Resource.Chance + Gem.Chance + Essence.Chance;
         var rollout = UnityEngine.Random.Range(0, weights);
-        if(rollout <= Resource.Chance){
+        if(rollout < Resource.Chance){
             return GetResource(Resource);
-        }else if(Resource.Chance <= rollout && rollout <= Resource.Chance + Gem.Chance){
+        }else if(Resource.Chance <= rollout && rollout < Resource.Chance + Gem.Chance){
             return GetResource(Gem, "resource_gem");
         }else if (Collection.World.UseEssence)
         {
