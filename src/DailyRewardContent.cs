@@ -69,8 +69,8 @@ public class DailyRewardContent{
     
     public int Count{
         get{
-            // Cached on the first read and never recomputed.
-            if(_count < 0){
+            // Recounted whenever a settings update has reloaded Order with another length.
+            if(_count != Order.Length){
                 _count = Order.Count();
             }
             return _count;

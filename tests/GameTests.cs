@@ -180,7 +180,8 @@ public class GameTests
     public void ABTestStoresTheRolledPackAndTheSelectedOne()
     {
         var tests = "{\"Tests\":[{\"name\":\"roll\",\"packs\":[\"vp9\",\"vp9_weak\"],\"chances\":[0,1]},"
-            + "{\"name\":\"chosen\",\"selectedPack\":\"vp9\",\"packs\":[\"bp\"],\"chances\":[1]}]}";
+            + "{\"name\":\"chosen\",\"selectedPack\":\"vp9\",\"packs\":[\"bp\"],\"chances\":[1]},"
+            + "{\"name\":\"none\",\"defaultPack\":\"vp9\",\"packs\":[\"bp\"],\"chances\":[0]}]}";
         Serve("valuePackTest", tests);
         string rolled, chosen;
         Collection.TryGetString("roll", out rolled);
@@ -201,14 +202,18 @@ public class GameTests
     [Fact]
     public void BuyingIsPaidOnlyWhenTheStoreSaysSo()
     {
+        Store.Paid = true;
+        BillingManager.instance.Purchase("sku_vp8");
+        Store.Paid = false;
         Serve();
+        Assert.True(Pack("vp8").settings.isBought);
         Program.View.Buy();
-        Assert.Equal(8, Program.Shop.childCount);
+        Assert.Equal(7, Program.Shop.childCount);
         Assert.Empty(Lines("Value pack popup: bought"));
 
         Store.Paid = true;
         Program.View.Buy();
-        Assert.Equal(7, Program.Shop.childCount);
+        Assert.Equal(6, Program.Shop.childCount);
         Assert.Equal(Hourglass.ProjectedNow, Pack("vp2").settings.start);
         Assert.Equal(new[] { "Value pack popup: bought by person_trader" }, Lines("Value pack popup: bought"));
 

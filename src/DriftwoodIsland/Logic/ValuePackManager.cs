@@ -418,12 +418,12 @@ namespace  DriftwoodIsland.Logic
                 valuePackTestSettings = ValuePackTestSettings.DefaultSettings;
             }
 
-            // One pack per test: the stored roll, otherwise defaultPack. A non-empty selectedPack
-            // overrides both.
+            // One pack per test: the stored roll unless it is empty, otherwise defaultPack. A
+            // non-empty selectedPack overrides both.
             foreach (var test in valuePackTestSettings.Tests)
             {
                 string valuePackName = null;
-                if (!Collection.TryGetString(test.name, out valuePackName))
+                if (!Collection.TryGetString(test.name, out valuePackName) || string.IsNullOrEmpty(valuePackName))
                 {
                     valuePackName = test.defaultPack;
                 }
@@ -584,13 +584,13 @@ namespace  DriftwoodIsland.Logic
         }
 
         /// <summary>
-        /// Matches against the active list only, not the whole catalog. Every listed pack with that
-        /// SKU is handled.
+        /// Matches against the active list, or against the whole catalog before the list is built.
+        /// Every matching pack with that SKU is handled.
         /// </summary>
         public void OnPurchase(bool SUCCESS, BillingProduct PRODUCT)
         {
             if (!SUCCESS || PRODUCT == null) return;
-            foreach (var valuePack in list)
+            foreach (var valuePack in list ?? catalog)
             {
                 if (valuePack.Sku == PRODUCT.sku)
                 {
