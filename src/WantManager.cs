@@ -38,7 +38,6 @@ public class WantManager : MonoBehaviour
     /// </summary>
     public void TriggerWants(string id, Base origin = null)
     {
-        var main = origin;
         var wants = Collection.GetWantsFromTrigger(id);
         var triggeredWants = new List<TriggeredWant>();
 
@@ -54,7 +53,7 @@ public class WantManager : MonoBehaviour
                     {
                         want = wants[i],
                         checkInfo = checkInfo,
-                        origin = main
+                        origin = origin
                     });
                 }
             }
@@ -83,7 +82,7 @@ public class WantManager : MonoBehaviour
             };
         }
 
-        var checkInfo = Check.Parse(((Recipe)want).Content, origin);
+        var checkInfo = Check.Parse(want.Content, origin);
         
         if(checkInfo.canTrigger)
         {
