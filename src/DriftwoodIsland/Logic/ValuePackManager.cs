@@ -101,10 +101,8 @@ namespace  DriftwoodIsland.Logic
         /// </summary>
         void TryToABTest(GameData data)
         {
-            var success = false;
             int value;
-            success = Collection.TryGetInt(AB_TEST_SCHEDULE_KEY, out value);
-            if(!success)
+            if(!Collection.TryGetInt(AB_TEST_SCHEDULE_KEY, out value))
             {
                 return;
             }
@@ -191,16 +189,15 @@ namespace  DriftwoodIsland.Logic
                     list[i].Init();
                 }
 
-                int lastElapsed = 0;
-                var d = (double)GlobalSettings.GetValue(GlobalSettings.Category.VALUE_PACK_REPEAT_CYCLE_DELAY);
+                var repeatDelay = GlobalSettings.GetValue(GlobalSettings.Category.VALUE_PACK_REPEAT_CYCLE_DELAY);
                 var start = force ? Hourglass.ProjectedNow : FindStart();
                 // This first pass also schedules packs still marked new. It returns the length of
                 // one full rotation: duration plus delay for each unbought pack.
-                lastElapsed = Calculate();
+                int lastElapsed = Calculate();
                 // Example: 24h duration, no delay and three unbought packs make a 72h rotation.
                 // With a 48h repeat delay, a rotation that started on day 0 is restarted from now
                 // once day 5 has passed.
-                if (start.AddSeconds(lastElapsed).AddSeconds(d) < Hourglass.ProjectedNow) // If lastelapsed time is too long, reset timers
+                if (start.AddSeconds(lastElapsed).AddSeconds(repeatDelay) < Hourglass.ProjectedNow) // If lastelapsed time is too long, reset timers
                 {
                     force = true;
                 }
@@ -539,9 +536,8 @@ namespace  DriftwoodIsland.Logic
         /// </summary>
         public void UpdateSettings(ValuePackData valuePack)
         {
-            TimeSpan diffToEnd = TimeSpan.Zero;
             valuePack.settings.isDiscount = true;
-            diffToEnd = valuePack.settings.end - Hourglass.ProjectedNow;
+            TimeSpan diffToEnd = valuePack.settings.end - Hourglass.ProjectedNow;
             TimeSpan diffToStart = Hourglass.ProjectedNow - valuePack.settings.start;
             valuePack.settings.isDiscount &= valuePack.settings.isBought == false;
             valuePack.settings.isDiscount &= diffToEnd >= TimeSpan.Zero;
