@@ -84,9 +84,7 @@ public class DailyRewardManager : MonoBehaviour
     public ItemModifier Gain(DailyRewardType type){
         Collect(dailyId);
         Save();
-        ItemModifier reward = null;
-        reward = content.GainReward(type);
-        return reward;
+        return content.GainReward(type);
     }
 
     /// <summary>
