@@ -38,11 +38,8 @@ public class HuntData
     public const int MAX_TIER = 3;
 
     public bool IsComplete;
-    /// <summary>
-    /// These defaults match MIN_LEVEL and MIN_TIER.
-    /// </summary>
-    public int Level = 1;
-    public int Tier = 1;
+    public int Level = MIN_LEVEL;
+    public int Tier = MIN_TIER;
     public EnemySpawn Enemy;
     public bool TriedToFight;
     public List<int> KillCount = new List<int>();
