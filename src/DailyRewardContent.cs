@@ -65,15 +65,10 @@ public class DailyRewardContent{
     public string Order = "0000000000";
     public List<DailyRewardSet> Rewards = new List<DailyRewardSet>();
 
-    private int _count = -1;
-    
     public int Count{
         get{
-            // Recounted whenever a settings update has reloaded Order with another length.
-            if(_count != Order.Length){
-                _count = Order.Count();
-            }
-            return _count;
+            // Read from Order each time, as a settings update may reload it with another length.
+            return Order.Length;
         }
     }
 
